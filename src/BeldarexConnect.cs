@@ -9,6 +9,8 @@ using System.Windows;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Tasks;
+using Microsoft.Phone.Controls;
+using NetworkInterfaceType = Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType;
 using Beldarex.Controllers;
 using Beldarex.Models;
 using System.Collections.Generic;
@@ -677,6 +679,15 @@ namespace Beldarex
             // currencyID is inserted unescaped, so it must already be URL-safe. The selector flag
             // is sent as "true" or "false".
             NavigateToPage(string.Format("BeldarexMarketplacePage.xaml?currency_id={0}&currency_selector={1}", currencyID, enableCurrencySelector.ToString().ToLower()));
+        }
+
+        /// <summary>
+        /// Opens a page of this library's Views folder in the app's frame. The page string may
+        /// carry a query.
+        /// </summary>
+        internal void NavigateToPage(string page)
+        {
+            ((PhoneApplicationFrame)Application.Current.RootVisual).Navigate(new Uri("/Beldarex;component/Views/" + page, UriKind.Relative));
         }
 
         internal void RequestShowOffers()

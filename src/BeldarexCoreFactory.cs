@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;
 using Microsoft.Phone.Info;
 

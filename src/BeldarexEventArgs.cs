@@ -22,6 +22,14 @@ namespace Beldarex
         }
 
         /// <summary>
+        /// Starts Model as a new T, so controllers can write into it at once.
+        /// </summary>
+        public BeldarexEventArgs (IBeldarexEventArgs beldarexEventArgs)
+            : this(beldarexEventArgs, new T())
+        {
+        }
+
+        /// <summary>
         /// Copies the status from the given arguments. With null, it starts as succeeded, which is
         /// why controllers only ever clear Succeeded.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using System.Windows.Controls;
 
 namespace Beldarex.Controllers
 {
