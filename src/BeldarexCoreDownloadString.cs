@@ -24,9 +24,10 @@ namespace Beldarex
         {
             URLParameters = urlParams;
             // The first try goes to ws and the retry to ws1, both with the same seed and
-            // parameters.
-            OriginalURL = string.Format("{0}{1}", "https://ws.adservice.example/", urlSeed);
-            AlternateURL = string.Format("{0}{1}", "https://ws1.adservice.example/", urlSeed);
+            // parameters. BELDAREX_SERVICE_URL, when set, is the base of both tries instead.
+            string serviceURL = Environment.GetEnvironmentVariable("BELDAREX_SERVICE_URL");
+            OriginalURL = string.Format("{0}{1}", serviceURL ?? "https://ws.adservice.example/", urlSeed);
+            AlternateURL = string.Format("{0}{1}", serviceURL ?? "https://ws1.adservice.example/", urlSeed);
 
             this.notifyDelegate = notifyDelegate;
             TagData = tagData;
