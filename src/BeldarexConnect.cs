@@ -328,6 +328,7 @@ namespace Beldarex
             Dictionary<string, string> genParams = new Dictionary<string, string>();
             genParams.Add(TJC_UDID, DeviceId);
             genParams.Add(TJC_DEVICE_NAME, deviceModel);
+            genParams.Add(TJC_DEVICE_MANUFACTURER, deviceManufacturer);
             genParams.Add(TJC_DEVICE_PLATFORM_NAME, devicePlatform);
             genParams.Add(TJC_DEVICE_OS_VERSION_NAME, deviceOSVer);
             genParams.Add(TJC_DEVICE_COUNTRY_CODE, deviceCountry);

@@ -34,9 +34,8 @@ namespace Beldarex.Controllers
             }
             else
             {
-                // A new ID is stored as 0. The next increment makes it 1, so the first two
-                // displays both read 0.
-                featuredAppDictionary.Add (storeID, 0);  
+                // A new ID is stored as 1: its first display counts.
+                featuredAppDictionary.Add (storeID, 1);  
             }
 
             // save the dictionary

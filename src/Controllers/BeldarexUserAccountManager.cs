@@ -152,7 +152,7 @@ namespace Beldarex.Controllers
             }
 
             // Only a rise is announced. Example: old 40 and new 55 shows "You've earned 15 ...",
-            // but the event carries the total of 55.
+            // and the event carries the 15 earned.
             if (checkEarnedPoints && oldPoints < model.Points)
             {                
                 int earnedPoints = model.Points - oldPoints;
@@ -162,7 +162,7 @@ namespace Beldarex.Controllers
                 eventArgs.Model.Type = BeldarexUserAccountModel.PointsType.PointsEarned;
                 eventArgs.Model.CurrencyName = model.CurrencyName;
                 eventArgs.Model.PointsID = model.PointsID;
-                eventArgs.Model.Points = model.Points;
+                eventArgs.Model.Points = earnedPoints;
                 
                 if(this.beldarexManagerHandler != null)
                 {

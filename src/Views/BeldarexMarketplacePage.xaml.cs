@@ -199,7 +199,7 @@ namespace Beldarex.Views
                     else if (parameter.Contains("currency_name="))
                     {
                         reward = parameter.Replace("currency_name=", string.Empty);
-                        reward = Uri.EscapeDataString(reward);
+                        reward = Uri.UnescapeDataString(reward);
                     }
                 }
 

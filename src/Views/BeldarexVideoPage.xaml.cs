@@ -78,7 +78,7 @@ namespace Beldarex.Views
             }
             else
             {
-                BeldarexConnect.Instance.NavigateToPage("MarketplacePage.xaml");
+                BeldarexConnect.Instance.NavigateToPage("BeldarexMarketplacePage.xaml");
             }
         }
 
@@ -308,7 +308,7 @@ namespace Beldarex.Views
             }
             else
             {
-                BeldarexConnect.Instance.NavigateToPage("MarketplacePage.xaml");
+                BeldarexConnect.Instance.NavigateToPage("BeldarexMarketplacePage.xaml");
             }
         }
 

@@ -41,5 +41,24 @@ namespace Beldarex.Tests
             Connect.ShowFeaturedApp();
             Assert.Equal("/Beldarex;component/Views/BeldarexFeaturedAppPage.xaml?url=" + Uri.EscapeDataString(app.Model.FullScreenAdURL), Frame.Source.OriginalString);
         }
+
+        [Fact]
+        public async Task TheFeaturedAppIsShownAsOftenAsTheDisplayCountAllows()
+        {
+            Recorder<BeldarexFeaturedAppModel> featured = new Recorder<BeldarexFeaturedAppModel>();
+            Connect.BeldarexFeaturedAppRequestCompleted += featured.Record;
+            Connect.SetFeaturedAppDisplayCount(2);
+
+            for (int i = 0; i < 2; i++)
+            {
+                Connect.GetFeaturedApp();
+                Assert.True((await featured.Next()).Succeeded);
+            }
+            Connect.GetFeaturedApp();
+            BeldarexEventArgs<BeldarexFeaturedAppModel> capped = await featured.Next();
+            Assert.False(capped.Succeeded);
+            Assert.Equal(BeldarexResponseError.NoError, capped.ErrorType);
+            Assert.Contains("max display count", capped.ErrorMessage);
+        }
     }
 }

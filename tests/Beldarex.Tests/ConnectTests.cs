@@ -29,6 +29,7 @@ namespace Beldarex.Tests
 
                 Dictionary<string, string> debug = Connect.DebugGenericParameters();
                 Assert.False(debug.ContainsKey("timestamp") || debug.ContainsKey("verifier"));
+                Assert.Equal(DeviceStatus.DeviceManufacturer, debug["device_manufacturer"]);
             }
             finally
             {

@@ -60,6 +60,7 @@ namespace Beldarex.Tests
             Connect.AwardTapPoints(15);
             Assert.Equal(55, (await points.Next()).Model.Points);
             BeldarexEventArgs<BeldarexUserAccountModel> rise = await earned.Next();
+            Assert.Equal(15, rise.Model.Points);
             Assert.Equal(BeldarexUserAccountModel.PointsType.PointsEarned, rise.Model.Type);
             Assert.Contains("MessageBox: Congratulations!: You've earned 15 Gold Coins!", await ShownOutput());
         }
