@@ -251,7 +251,7 @@ namespace Beldarex
             }
             // UserID matches DeviceId until SetUserID replaces it.
             UserID = DeviceId;
-            AssemblyName aN = new AssemblyName(Assembly.GetCallingAssembly().FullName);
+            AssemblyName aN = new AssemblyName(Assembly.GetEntryAssembly().FullName);
             System.OperatingSystem os = null;
             try
             {

@@ -73,6 +73,7 @@ namespace Beldarex
             }
             else if ((eventArgs.Cancelled || eventArgs.Error != null) && this.RetryCount < 2)
             {
+                CancelTimer.Dispose();
                 this.LaunchConnection();
             }
             else
@@ -109,16 +110,15 @@ namespace Beldarex
         {
             string url = null, connectionSeed = (this.RetryCount == 0) ? this.OriginalURL : this.AlternateURL;
 
+            // Only the address is escaped here; URLEncodeBindings has already escaped each value.
             if (this.URLParameters == null)
             {
-                url = connectionSeed;
+                url = Uri.EscapeUriString(connectionSeed);
             }
             else
             {
-                url = string.Format("{0}?{1}", connectionSeed, URLEncodeBindings());
+                url = string.Format("{0}?{1}", Uri.EscapeUriString(connectionSeed), URLEncodeBindings());
             }
-
-            url = Uri.EscapeUriString(url);
 
             return url;
         }
@@ -138,11 +138,11 @@ namespace Beldarex
 
                 if (result.Length > 0)
                 {
-                    s = string.Format("&{0}={1}", Uri.EscapeUriString(param.Key), (Uri.EscapeUriString(param.Value)));
+                    s = string.Format("&{0}={1}", Uri.EscapeDataString(param.Key), (Uri.EscapeDataString(param.Value)));
                 }
                 else
                 {
-                    s = string.Format("{0}={1}", Uri.EscapeUriString(param.Key), (Uri.EscapeUriString(param.Value)));
+                    s = string.Format("{0}={1}", Uri.EscapeDataString(param.Key), (Uri.EscapeDataString(param.Value)));
                 }
 
                 if (s != null)

@@ -14,10 +14,10 @@ namespace Beldarex.Controllers
     internal class BeldarexFeaturedAppController : BeldarexController<BeldarexFeaturedAppModel>
     {
         /// <summary>
-        /// Static, so one cap is shared by every instance. It is stored as one less than the value
-        /// set, and -1 means no cap.
+        /// Static, so one cap is shared by every instance. It is the number of displays allowed,
+        /// and -1 means no cap.
         /// </summary>
-        private static int featuredAppDisplayCount = 4;
+        private static int featuredAppDisplayCount = 5;
         private BeldarexFeaturedAppModel cachedFeaturedAppModel;
                 
         internal void GetFeaturedApp()
@@ -39,14 +39,14 @@ namespace Beldarex.Controllers
                 
         internal void SetFeaturedAppDisplayCount (int displayCount)
         {
-            // Example: setting 5 stores 4. Setting -1 turns the cap off.
+            // Example: setting 5 allows 5 displays and 0 allows none. Setting -1 turns the cap off.
             if (displayCount == -1)
             {
                 featuredAppDisplayCount = -1;
             } 
             else
             {
-                featuredAppDisplayCount = displayCount - 1;        
+                featuredAppDisplayCount = displayCount;
             }
         }
         
@@ -96,7 +96,7 @@ namespace Beldarex.Controllers
                 if (BeldarexFeaturedAppController.featuredAppDisplayCount != -1
                     && !BeldarexConnect.Instance.AppID.Equals (cachedFeaturedAppModel.StoreID))
                 {
-                    if (count <= BeldarexFeaturedAppController.featuredAppDisplayCount)
+                    if (count < BeldarexFeaturedAppController.featuredAppDisplayCount)
                     {
                         dbManager.IncrementDisplayedCountForStoreID (storeID);
                     }

@@ -23,10 +23,12 @@ namespace Beldarex.Views
         public BeldarexBannerAdUserControl()
         {
             InitializeComponent();
-            // Keeps the design surface from touching the BeldarexConnect singleton.
+            // Keeps the design surface from touching the BeldarexConnect singleton. Subscribed only
+            // while the control is on screen, so a control that was left no longer updates.
             if (!DesignerProperties.IsInDesignTool)
             {
-                BeldarexConnect.Instance.BeldarexBannerAdRequestCompleted += OnBeldarexBannerAdRequestCompleted;
+                Loaded += (s, e) => BeldarexConnect.Instance.BeldarexBannerAdRequestCompleted += OnBeldarexBannerAdRequestCompleted;
+                Unloaded += (s, e) => BeldarexConnect.Instance.BeldarexBannerAdRequestCompleted -= OnBeldarexBannerAdRequestCompleted;
             }
         }
 

@@ -95,6 +95,7 @@ namespace Beldarex.Views
             if (e.Uri.ToString().Equals("app://external/"))
             {
                 State["LastVideoPosition"] = VideoView.Position;
+                timer.Stop();
                 base.OnNavigatingFrom(e);
             }
             else if (e.NavigationMode == System.Windows.Navigation.NavigationMode.Back)
@@ -111,6 +112,7 @@ namespace Beldarex.Views
                         // Leaving before the end never reports completion, so no currency is
                         // earned.
                         VideoView.Stop();
+                        timer.Stop();
                         base.OnNavigatingFrom(e);
                     }
                     else

@@ -21,8 +21,8 @@ namespace Beldarex.Tests
             Assert.Equal("GIF89a", Encoding.ASCII.GetString(banner.Model.ImageData, 0, 6));
             Assert.Equal(Service.BaseURL + "click?size=SIZE_640X100", banner.Model.ClickURL);
 
-            Connect.GetBannerAdWithCurrencyID(BeldarexConnect.TJC_AD_BANNERSIZE.SIZE_640X100, "gold");
-            Assert.EndsWith("&currency_id=gold", (await banners.Next()).Model.ClickURL);
+            Connect.GetBannerAdWithCurrencyID(BeldarexConnect.TJC_AD_BANNERSIZE.SIZE_640X100, "gold coins");
+            Assert.EndsWith("&currency_id=gold%20coins", (await banners.Next()).Model.ClickURL);
         }
 
         [Fact]
@@ -47,6 +47,9 @@ namespace Beldarex.Tests
         {
             Recorder<BeldarexFeaturedAppModel> featured = new Recorder<BeldarexFeaturedAppModel>();
             Connect.BeldarexFeaturedAppRequestCompleted += featured.Record;
+            Connect.SetFeaturedAppDisplayCount(0);
+            Connect.GetFeaturedApp();
+            Assert.False((await featured.Next()).Succeeded);
             Connect.SetFeaturedAppDisplayCount(2);
 
             for (int i = 0; i < 2; i++)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -26,6 +27,7 @@ namespace Beldarex.Tests
                 Assert.Equal(udid, parameters["udid"]);
                 Assert.Equal("myapp", parameters["app_id"]);
                 Assert.Equal("1.5f", parameters["display_multiplier"]);
+                Assert.Equal(Assembly.GetEntryAssembly().GetName().Version.ToString(), parameters["app_version"]);
 
                 Dictionary<string, string> debug = Connect.DebugGenericParameters();
                 Assert.False(debug.ContainsKey("timestamp") || debug.ContainsKey("verifier"));
