@@ -10,7 +10,7 @@ namespace Beldarex.Tests
         [Fact]
         public async Task AWatchedVideoRaisesTheBalanceByItsAmount()
         {
-            await WaitUntil(() => Connect.GetVideoAdByOfferID("video-1") != null);
+            await WaitUntil(() => Connect.GetVideoAdByOfferID("video-1") != null && !Connect.VideoOffersController.IsBusy);
             BeldarexVideoAdModel video = Connect.GetVideoAdByOfferID("video-1");
             Assert.Equal(25, video.Amount);
             Assert.Equal(2, video.Buttons.Count);
