@@ -251,7 +251,7 @@ namespace Beldarex
             }
             // UserID matches DeviceId until SetUserID replaces it.
             UserID = DeviceId;
-            AssemblyName aN = new AssemblyName(Assembly.GetEntryAssembly().FullName);
+            AssemblyName assemblyName = new AssemblyName(Assembly.GetEntryAssembly().FullName);
             System.OperatingSystem os = null;
             try
             {
@@ -311,7 +311,7 @@ namespace Beldarex
                 deviceCountry = TJC_UNKNOWN;
             }
             deviceLanguage = ci.TwoLetterISOLanguageName;
-            deviceAppVer = aN.Version.ToString();
+            deviceAppVer = assemblyName.Version.ToString();
         }
 
         /// <summary>
@@ -386,8 +386,8 @@ namespace Beldarex
             hash = mgr.ComputeHash(enc.GetBytes(text));
             // BitConverter gives dash-separated uppercase pairs. Removing the dashes and
             // lowercasing yields 64 lowercase hex characters.
-            string sharedSecret = BitConverter.ToString(hash);
-            return sharedSecret.Replace("-", string.Empty).ToLower();
+            string hashString = BitConverter.ToString(hash);
+            return hashString.Replace("-", string.Empty).ToLower();
         }
 
         /// <summary>

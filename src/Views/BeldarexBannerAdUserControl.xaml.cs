@@ -37,7 +37,7 @@ namespace Beldarex.Views
             // A failed or imageless ad leaves the previous image and click target in place.
             if (e.Succeeded && e.Model.ImageData != null)
             {
-                this.BannerAdImage.Source = Base64ToImage(e.Model.ImageData);
+                this.BannerAdImage.Source = BytesToImage(e.Model.ImageData);
 
                 // Captures this ad's event args, so a tap opens the ClickURL of the latest image
                 // shown.
@@ -51,7 +51,7 @@ namespace Beldarex.Views
         /// <summary>
         /// Takes raw image bytes; null input gives a null image source.
         /// </summary>
-        private static BitmapImage Base64ToImage(byte[] imageBytes)
+        private static BitmapImage BytesToImage(byte[] imageBytes)
         {
             if (imageBytes != null)
             {
