@@ -347,7 +347,7 @@ namespace Beldarex
 
             // Whole seconds. For example, 12,345,678 ms gives "12345". The verifier below must be
             // built from this same string.
-            string ts = string.Format("{0}", (long)BeldarexConnect.CurrentTimeMillis / 1000);
+            string ts = string.Format("{0}", BeldarexConnect.CurrentTimeMillis / 1000);
             genParams.Add(TJC_TIMESTAMP, ts);
             genParams.Add(TJC_VERIFIER, TJCSHA256CommonParamsWithTimeStamp(ts));
             return genParams;
@@ -378,12 +378,11 @@ namespace Beldarex
 
         private static string SHA256(string text)
         {
-            byte[] hash = new byte[40];
             SHA256 mgr = new SHA256Managed();
             // The text is encoded as ISO-8859-1 before hashing. A different encoding would change
             // every verifier for non-ASCII input.
             Encoding enc = Encoding.GetEncoding("ISO-8859-1");
-            hash = mgr.ComputeHash(enc.GetBytes(text));
+            byte[] hash = mgr.ComputeHash(enc.GetBytes(text));
             // BitConverter gives dash-separated uppercase pairs. Removing the dashes and
             // lowercasing yields 64 lowercase hex characters.
             string hashString = BitConverter.ToString(hash);

@@ -56,7 +56,6 @@ namespace Beldarex
             CancelTimer = new Timer(CancelAsync, null, 30000, Timeout.Infinite);
 
             Uri request = new Uri(this.RequestURL(), UriKind.Absolute);
-            Uri.IsWellFormedUriString(request.ToString(), UriKind.Absolute);
             this.OpenWebClientAsync(request);
             // Incremented after the URL is built, so RequestURL sees 0 on the first try and 1 on
             // the retry.
@@ -138,11 +137,11 @@ namespace Beldarex
 
                 if (result.Length > 0)
                 {
-                    s = string.Format("&{0}={1}", Uri.EscapeDataString(param.Key), (Uri.EscapeDataString(param.Value)));
+                    s = string.Format("&{0}={1}", Uri.EscapeDataString(param.Key), Uri.EscapeDataString(param.Value));
                 }
                 else
                 {
-                    s = string.Format("{0}={1}", Uri.EscapeDataString(param.Key), (Uri.EscapeDataString(param.Value)));
+                    s = string.Format("{0}={1}", Uri.EscapeDataString(param.Key), Uri.EscapeDataString(param.Value));
                 }
 
                 if (s != null)

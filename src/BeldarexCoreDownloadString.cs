@@ -62,7 +62,7 @@ namespace Beldarex
 
                 // A rejected response still reaches the delegate. It arrives as an error, with the
                 // raw text wrapped in a "result" element in place of the parsed root.
-                if (responseError != null && responseError.HasValue)
+                if (responseError.HasValue)
                 {
                     SetEventArgsError(beldarexEventArgs);
 

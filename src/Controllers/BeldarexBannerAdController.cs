@@ -71,7 +71,7 @@ namespace Beldarex.Controllers
             {
                 // Newlines are removed from the image text before it is decoded from Base64 into
                 // bytes.
-                string encodeString = adImageDataElement.Value.ToString().Replace ("\n", string.Empty);
+                string encodeString = adImageDataElement.Value.Replace ("\n", string.Empty);
 
                 // tagData is always the adSize passed by GetBannerAd, so it is not null here.
                 eventArgs.Model.Size = tagData.ToString ();

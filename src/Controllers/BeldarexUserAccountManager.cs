@@ -117,16 +117,11 @@ namespace Beldarex.Controllers
             // The old balance is kept so the gain can be worked out after the overwrite.
             int oldPoints = model.Points;
             model.Points = Convert.ToInt32 (tapPointsElement.Value);
-            string updatedPoints = model.Points.ToString ();
                         
             string pointsID = pointsIdElement.Value;
             // An empty PointsID from the server keeps the current ID.
             if (!string.IsNullOrEmpty (pointsID))
             {
-                if (model.PointsID != null)
-                {
-                    model.PointsID = null;
-                }
                 model.PointsID = pointsID;
             }
 
@@ -164,13 +159,10 @@ namespace Beldarex.Controllers
                 eventArgs.Model.PointsID = model.PointsID;
                 eventArgs.Model.Points = earnedPoints;
                 
-                if(this.beldarexManagerHandler != null)
+                EventHandler<BeldarexEventArgs<BeldarexUserAccountModel>> handler = this.beldarexManagerHandler;
+                if (handler != null)
                 {
-                    EventHandler<BeldarexEventArgs<BeldarexUserAccountModel>> handler = this.beldarexManagerHandler;
-                    if (handler != null)
-                    {
-                        handler(this, eventArgs);
-                    }
+                    handler(this, eventArgs);
                 }
                                 
                 BeldarexMessageBoxManager.ShowMessage(string.Format("You've earned {0} {1}!", earnedPoints, model.CurrencyName), "Congratulations!", 
