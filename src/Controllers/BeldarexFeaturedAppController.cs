@@ -40,9 +40,9 @@ namespace Beldarex.Controllers
         internal void SetFeaturedAppDisplayCount (int displayCount)
         {
             // Example: setting 5 allows 5 displays and 0 allows none. Setting -1 turns the cap off.
-            if (displayCount == -1)
+            if (displayCount == BeldarexConnect.TJC_FEATURED_COUNT_INF)
             {
-                featuredAppDisplayCount = -1;
+                featuredAppDisplayCount = BeldarexConnect.TJC_FEATURED_COUNT_INF;
             } 
             else
             {
@@ -93,7 +93,7 @@ namespace Beldarex.Controllers
     
                 // No cap is applied when the featured app is this app itself, or when the cap is
                 // off, and no count is recorded.
-                if (BeldarexFeaturedAppController.featuredAppDisplayCount != -1
+                if (BeldarexFeaturedAppController.featuredAppDisplayCount != BeldarexConnect.TJC_FEATURED_COUNT_INF
                     && !BeldarexConnect.Instance.AppID.Equals (cachedFeaturedAppModel.StoreID))
                 {
                     if (count < BeldarexFeaturedAppController.featuredAppDisplayCount)
